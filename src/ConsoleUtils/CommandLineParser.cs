@@ -451,7 +451,7 @@ namespace Brarovo.UpdateLoader.ConsoleUtils
                     // A null string gives default(T): zero, false, or null for a nullable.
                     value = (s == null ? default(T) : (T) converter.ConvertFromString(s));
                 }
-                catch (NotSupportedException exception) {
+                catch (Exception exception) {
                     throw new CommandLineException($"Could not convert string '{s}' to type {tUnderlyingType.Name}.", exception);
                 }
                 action(value);
