@@ -79,7 +79,7 @@ namespace Brarovo.UpdateLoader.ConsoleUtils
                         // Null until the first MoveNext, then whether the width list still had an
                         // element.
                         bool? hw = default(bool?);
-                        int width = (GetNextWidth(ewidths, int.MaxValue, ref hw));
+                        int width = GetNextWidth(ewidths, int.MaxValue, ref hw);
                         int start = 0;
                         do {
                             // A line ends after a newline, else after the last character in the
@@ -444,7 +444,7 @@ namespace Brarovo.UpdateLoader.ConsoleUtils
                 // Nullable<T> is unwrapped, so for int? the Int32 converter parses the text.
                 Type tUnderlyingType = (tType.IsGenericType && tType.GetGenericTypeDefinition() == typeof (Nullable<>)
                     ? tType.GetGenericArguments()[0]
-                    : typeof (T));
+                    : tType);
                 TypeConverter converter = TypeDescriptor.GetConverter(tUnderlyingType);
                 T value;
                 try {
